@@ -573,7 +573,7 @@ namespace LanroRen
 
         /// <summary>
         /// Entry point when the selection changes. The list is copied (null means empty),
-        /// navigation state is cleared, and nothing else happens when the first node is not a
+        /// navigation state is cleared, and only the grid is cleared when the first node is not a
         /// custom node. A multi-selection of mixed types shows one message row and a disabled type
         /// combo. Otherwise the type combo and grid are rebuilt from the saved position with
         /// m_initializing set.
@@ -595,6 +595,7 @@ namespace LanroRen
             hkICustomNode customNode = GetCustomNode();
             if (customNode == null)
             {
+                theGrid.ClearAll();
                 return;
             }
 
@@ -4554,11 +4555,11 @@ namespace LanroRen
                         {
                             if (prevSel.IsArray)
                             {
-                                hkCustomParameterListIterator.ItemTypeEnum type = hkCustomParameterListIterator.GetItemTypeEnum(prevSel.ArrayPropInfo.PropertyType, prevSel.ArrayPropInfo);
+                                hkCustomParameterListIterator.ItemTypeEnum type = hkCustomParameterListIterator.GetItemTypeEnum(prevSel.ArrayDataType, prevSel.ArrayPropInfo);
 
                                 object newVal = null;
 
-                                bool okConvert = hkCustomNodeRebuildHelpers.ConvertObjectBeforeSetting(type, prevSel.ArrayPropInfo.PropertyType, val, ref newVal);
+                                bool okConvert = hkCustomNodeRebuildHelpers.ConvertObjectBeforeSetting(type, prevSel.ArrayDataType, val, ref newVal);
 
                                 if (okConvert)
                                 {
