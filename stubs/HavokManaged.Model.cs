@@ -204,7 +204,7 @@ namespace HavokManaged
             {
                 hkICustomNode custom = item as hkICustomNode;
                 bool fits = type.IsInstanceOfType(item) || (loosely && custom != null && type.IsInstanceOfType(custom.CustomNodeCLI));
-                if (fits && item.ParentFile.QuickDeref(0) == this && item.Name.Contains(filter))
+                if (fits && item.ParentFile.QuickDeref(0) == this && item.Name != null && item.Name.Contains(filter))
                 {
                     list.Add(item);
                 }

@@ -47,7 +47,10 @@ namespace LanroRen.Tests
         {
             m_timer.Dispose();
             Host.Dispose();
-            Assert.IsEmpty(m_answers, "a dialog that was expected did not open");
+            if (TestContext.CurrentContext.Result.Outcome.Status == NUnit.Framework.Interfaces.TestStatus.Passed)
+            {
+                Assert.IsEmpty(m_answers, "a dialog that was expected did not open");
+            }
         }
 
         protected static T Field<T>(object obj, string name)
