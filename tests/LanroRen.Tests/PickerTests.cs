@@ -102,6 +102,29 @@ namespace LanroRen.Tests
             Assert.AreEqual(6, Cli(1).m_boneWeights.m_boneWeights.Count);
         }
 
+        [Test]
+        public void J12_ListAddMoveAndRemoveOnEveryNode()
+        {
+            hkCustomNodeUtils.SetLeafValue(Node(0), "m_stages:0/m_duration", 5.0f);
+            hkCustomNodeUtils.SetLeafValue(Node(1), "m_stages:0/m_duration", 5.0f);
+            DoubleClickRow("m_stages");
+            PanelButton("addElementButton").PerformClick();
+            Assert.AreEqual(3, Grid.RowCount);
+            Assert.AreEqual(3, Cli(1).m_stages.Count);
+
+            Grid.MoveToCell(0, 0, true);
+            Raise(PanelButton("moveDownButton"), "OnClick", System.EventArgs.Empty);
+            Assert.AreEqual(5.0f, Value(1, "m_stages:1/m_duration"));
+            Assert.AreEqual(5.0f, Cli(0).m_stages[1].m_duration);
+            Assert.IsTrue(PanelButton("moveUpButton").Enabled);
+
+            Raise(PanelButton("removeElementButton"), "OnClick", System.EventArgs.Empty);
+            Assert.AreEqual(2, Cli(1).m_stages.Count);
+            Assert.AreEqual(0.0f, Cli(1).m_stages[1].m_duration);
+            CollectionAssert.AreEqual(new[] { "Add Array Element to Custom Node", "Move Array Element Down in Custom Node",
+                "Remove Array Element from Custom Node" }, hkUndoSystem.History);
+        }
+
         private static DragEventArgs Drag(object node)
         {
             return new DragEventArgs(new DataObject(node), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
