@@ -174,10 +174,10 @@ namespace ExampleHost
             return null;
         }
 
-        protected override void OnFormClosed(FormClosedEventArgs e)
+        protected override void Dispose(bool disposing)
         {
             hkMessagePump.Received -= OnMessage;
-            base.OnFormClosed(e);
+            base.Dispose(disposing);
         }
 
         [STAThread]

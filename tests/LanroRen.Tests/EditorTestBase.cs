@@ -30,6 +30,7 @@ namespace LanroRen.Tests
         public void OpenHost()
         {
             hkUndoSystem.History.Clear();
+            m_answers.Clear();
             Host = new ExampleHostForm();
             Host.Show();
             Application.DoEvents();

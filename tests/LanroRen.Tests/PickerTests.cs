@@ -171,6 +171,37 @@ namespace LanroRen.Tests
         }
 
         [Test]
+        public void J14_SequenceModifierLoadsCachedEventsAndVariables()
+        {
+            Assert.IsFalse(PanelButton("loadEventsButton").Visible);
+            Select(4);
+            Assert.IsTrue(PanelButton("loadEventsButton").Visible);
+            SequenceModifier cli = (SequenceModifier)Node(4).CustomNodeCLI;
+
+            Answer(Press(DialogResult.No), Press(DialogResult.OK), Press(DialogResult.Yes), Press(DialogResult.OK));
+            Raise(PanelButton("loadEventsButton"), "OnClick", System.EventArgs.Empty);
+            Assert.AreEqual("footstep", ((hkBaseNode)Target(Value(4, "m_eventSequencedData:0/m_events:0/m_event/m_id"))).Name);
+            Assert.AreEqual(0.8f, cli.m_eventSequencedData[0].m_events[1].m_time);
+            Assert.AreEqual(1, cli.m_eventSequencedData[0].m_events[1].m_event.m_id);
+            Raise(PanelButton("loadEventsButton"), "OnClick", System.EventArgs.Empty);
+            Assert.AreEqual(6, cli.m_eventSequencedData[0].m_events.Count);
+            Assert.AreEqual(0.25f, cli.m_eventSequencedData[0].m_events[1].m_time);
+
+            Answer(delegate (Form f)
+            {
+                CollectionAssert.AreEqual(new[] { "speed" }, Listed(f));
+                Pick("speed")(f);
+            }, Press(DialogResult.OK));
+            Raise(PanelButton("loadVariablesButton"), "OnClick", System.EventArgs.Empty);
+            Assert.AreEqual(0, cli.m_realVariableSequencedData[0].m_variableIndex);
+            Assert.AreEqual(3, cli.m_realVariableSequencedData[0].m_samples.Count);
+            Assert.AreEqual(0.5f, cli.m_realVariableSequencedData[0].m_samples[1].m_value);
+
+            Select(5);
+            Assert.IsFalse(PanelButton("loadEventsButton").Visible);
+        }
+
+        [Test]
         public void J15_RightClickShowsTheDescription()
         {
             Rectangle cell = Grid.GetCellDisplayRectangle(0, Row("m_blendWeight"), false);
