@@ -34,7 +34,7 @@ namespace CustomControls
             m_controls[cell] = c;
             m_widths[c] = c.Width;
             Controls.Add(c);
-            PlaceControls();
+            PlaceControl(cell, c);
         }
 
         public Control GetControl(int col, int row)
@@ -53,7 +53,7 @@ namespace CustomControls
                 {
                     m_hidden.Add(c);
                 }
-                PlaceControls();
+                PlaceControl(new Point(col, row), c);
             }
         }
 
@@ -103,15 +103,20 @@ namespace CustomControls
         {
             foreach (KeyValuePair<Point, Control> pair in m_controls)
             {
-                Rectangle r = pair.Key.Y < RowCount ? GetCellDisplayRectangle(pair.Key.X, pair.Key.Y, false) : Rectangle.Empty;
-                DockStyle dock;
-                if (m_docks.TryGetValue(pair.Value, out dock) && dock == DockStyle.Right)
-                {
-                    r = new Rectangle(r.Right - m_widths[pair.Value], r.Y, m_widths[pair.Value], r.Height);
-                }
-                pair.Value.Bounds = r;
-                pair.Value.Visible = r.Height > 0 && !m_hidden.Contains(pair.Value);
+                PlaceControl(pair.Key, pair.Value);
             }
+        }
+
+        private void PlaceControl(Point cell, Control c)
+        {
+            Rectangle r = cell.Y < RowCount ? GetCellDisplayRectangle(cell.X, cell.Y, false) : Rectangle.Empty;
+            DockStyle dock;
+            if (m_docks.TryGetValue(c, out dock) && dock == DockStyle.Right)
+            {
+                r = new Rectangle(r.Right - m_widths[c], r.Y, m_widths[c], r.Height);
+            }
+            c.Bounds = r;
+            c.Visible = r.Height > 0 && !m_hidden.Contains(c);
         }
 
         protected override void OnScroll(ScrollEventArgs e)

@@ -186,7 +186,7 @@ namespace HavokManaged
 
         public List<hkIRefFileItem> EnumItems(Type type, string filter, int minDepth, int maxDepth)
         {
-            return Enum(type, filter, false);
+            return ListItems(type, filter, false);
         }
 
         /// <summary>
@@ -194,10 +194,10 @@ namespace HavokManaged
         /// </summary>
         public List<hkIRefFileItem> LooselyEnumItems(Type type, string filter, int minDepth, int maxDepth)
         {
-            return Enum(type, filter, true);
+            return ListItems(type, filter, true);
         }
 
-        private List<hkIRefFileItem> Enum(Type type, string filter, bool loosely)
+        private List<hkIRefFileItem> ListItems(Type type, string filter, bool loosely)
         {
             List<hkIRefFileItem> list = new List<hkIRefFileItem>();
             foreach (hkBaseNode item in m_items)

@@ -141,9 +141,7 @@ namespace LanroRen
         protected hkRefMaker<hkBaseNode> m_nodeRef = new hkRefMaker<hkBaseNode>();
 
         private Type m_nodeType;
-        private hkScratchPadBar m_bar;
         private hkScratchPadCallback m_populate;
-        private hkScratchPadCallback m_repopulate;
         private hkScratchPadCallback m_shutdown;
         private bool m_typeIsInterface;
         private bool m_multiSelect;
@@ -156,9 +154,7 @@ namespace LanroRen
         protected void Init(Type nodeType, hkScratchPadBar bar, hkScratchPadCallback populate, hkScratchPadCallback repopulate)
         {
             m_nodeType = nodeType;
-            m_bar = bar;
             m_populate = populate;
-            m_repopulate = repopulate;
         }
 
         protected void SetShutdownCallback(hkScratchPadCallback shutdown)

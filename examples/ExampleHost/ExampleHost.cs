@@ -17,7 +17,8 @@ namespace ExampleHost
         public hkCustomGeneratorEditor Editor;
 
         // The character's cached events (name, time) and variable curves (name, time, value, ...).
-        private string[,] m_cachedEvents = { { "jump", "0.8" }, { "footstep", "0.25" }, { "land", "1.5" } };
+        private string[] m_cachedEvents = { "jump", "footstep", "land" };
+        private float[] m_cachedEventTimes = { 0.8f, 0.25f, 1.5f };
         private List<float[]> m_cachedCurves = new List<float[]> { new float[] { 0.0f, 0.0f, 1.0f, 0.5f, 2.0f, 1.0f }, new float[] { 0.0f, 2.0f, 1.0f, 2.0f } };
         private string[] m_cachedCurveVariables = { "speed", "blend" };
         private bool m_updatingList;
@@ -135,11 +136,11 @@ namespace ExampleHost
             else if (message == "CacheEventsRequest")
             {
                 hkSequence sequence = (hkSequence)arg1;
-                for (int i = 0; i < m_cachedEvents.GetLength(0); i++)
+                for (int i = 0; i < m_cachedEvents.Length; i++)
                 {
                     hkEventTrigger trigger = new hkEventTrigger();
-                    trigger.Event.AddRef(Find(m_cachedEvents[i, 0]).ParentNodes);
-                    trigger.Time = float.Parse(m_cachedEvents[i, 1], System.Globalization.CultureInfo.InvariantCulture);
+                    trigger.Event.AddRef(Find(m_cachedEvents[i]).ParentNodes);
+                    trigger.Time = m_cachedEventTimes[i];
                     sequence.EventTriggers.AddRef(trigger.ParentNodes);
                 }
             }
