@@ -1561,9 +1561,9 @@ namespace LanroRen
 
                 if (StackTop.ArrayIsBoneWeights)
                 {
-                    // An empty bone list gives plain indexes. With 3 bones and 5 weights, rows 0
+                    // A missing or empty bone list gives plain indexes. With 3 bones and 5 weights, rows 0
                     // to 2 show bone names and rows 3 and 4 are marked unused.
-                    if ( m_bones.RawList.Count == 0)
+                    if ( m_bones.RawList == null || m_bones.RawList.Count == 0)
                     {
                         theGrid[0, i].Value = i.ToString();
                     }
@@ -1580,7 +1580,7 @@ namespace LanroRen
                 }
                 else if (StackTop.ArrayIsRagdollBoneWeights)
                 {
-                    if (m_ragdollBones.RawList.Count == 0)
+                    if (m_ragdollBones.RawList == null || m_ragdollBones.RawList.Count == 0)
                     {
                         theGrid[0, i].Value = i.ToString();
                     }
@@ -2172,7 +2172,7 @@ namespace LanroRen
         {
             StackElement selection = StackTop;
 
-            if (selection.IsArray)
+            if (selection != null && selection.IsArray)
             {
                 bool expectGenerator = (selection.ArrayDataType.Name == "hkbGenerator");
 
@@ -2201,7 +2201,7 @@ namespace LanroRen
         {
             StackElement selection = StackTop;
 
-            if (selection.IsArray)
+            if (selection != null && selection.IsArray)
             {
                 bool expectGenerator = (selection.ArrayDataType.Name == "hkbGenerator");
 
@@ -2685,9 +2685,11 @@ namespace LanroRen
 
                     hkUndoSystem.EndGroup("Change Custom Node Parameter to Variable");
 
+                    form.Dispose();
                     return true;
                 }
             }
+            form.Dispose();
             return false;
         }
 
@@ -2848,6 +2850,7 @@ namespace LanroRen
 
             hkUndoSystem.EndGroup("Changing Custom Node Parameter to Character Property");
 
+            form.Dispose();
             return ret;
         }
 
@@ -3160,7 +3163,7 @@ namespace LanroRen
             ee.ChildTextBox.GotFocus += new System.EventHandler(this.text_GotFocus);
 
             ee.ChildTextBox.Multiline = false;
-            ee.ChildTextBox.ReadOnly = (ee.ChildTextBox.Text.Contains("\n"));
+            ee.ChildTextBox.ReadOnly = isMultilineString(val as string);
 
             ee.Tag = y;
             ee.ChildButton.Tag = y;

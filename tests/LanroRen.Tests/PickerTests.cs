@@ -100,6 +100,11 @@ namespace LanroRen.Tests
             Assert.AreEqual(6, Grid.RowCount);
             Assert.AreEqual("3  -  head", Grid[0, 3].Value);
             Assert.AreEqual(6, Cli(1).m_boneWeights.m_boneWeights.Count);
+
+            hkDataStore.CurrentCharacter.ClearRefs();
+            PanelButton("showParentPropertiesButton").PerformClick();
+            DoubleClickRow("m_boneWeights");
+            Assert.AreEqual("0", Grid[0, 0].Value);
         }
 
         [Test]

@@ -57,6 +57,8 @@ namespace LanroRen.Tests
             Assert.AreEqual("line one\nline two", Cli(1).m_label);
             Assert.AreEqual("line one .....<multi-line>", box.ChildTextBox.Text);
             Assert.IsTrue(box.ChildTextBox.ReadOnly);
+            Select(0, 1);
+            Assert.IsTrue(((hkEditableEllipsisTextBox)Editor("m_label")).ChildTextBox.ReadOnly);
         }
 
         [Test]
