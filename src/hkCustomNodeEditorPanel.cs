@@ -1561,8 +1561,8 @@ namespace LanroRen
 
                 if (StackTop.ArrayIsBoneWeights)
                 {
-                    // A missing or empty bone list gives plain indexes. With 3 bones and 5 weights, rows 0
-                    // to 2 show bone names and rows 3 and 4 are marked unused.
+                    // A missing or empty bone list gives plain indexes. With 3 bones and 5 weights,
+                    // rows 0 to 2 show bone names and rows 3 and 4 are marked unused.
                     if ( m_bones.RawList == null || m_bones.RawList.Count == 0)
                     {
                         theGrid[0, i].Value = i.ToString();
