@@ -1390,7 +1390,7 @@ namespace LanroRen
 
             // Every other node's element, from index 1 on, is compared with StackTop; nodes whose
             // element is null or has too few rows are ignored.
-            for (int selIdx = GetNodeCount(), stackIdx = 1; stackIdx < selIdx; stackIdx++)
+            for (int nodeCount = GetNodeCount(), stackIdx = 1; stackIdx < nodeCount; stackIdx++)
             {
                 StackElement sel = m_theStack[stackIdx];
 
@@ -1424,19 +1424,19 @@ namespace LanroRen
                                 // equal.
                                 if (obj2 is hkIRefBase)
                                 {
-                                    object objj1 = null;
+                                    object owner1 = null;
                                     if ((obj as hkIRefBase).RefCount > 0)
                                     {
-                                        objj1 = (obj as hkIRefBase).GetRef(0).OwnerObj;
+                                        owner1 = (obj as hkIRefBase).GetRef(0).OwnerObj;
                                     }
 
-                                    object objj2 = null;
+                                    object owner2 = null;
                                     if ((obj2 as hkIRefBase).RefCount > 0)
                                     {
-                                        objj2 = (obj2 as hkIRefBase).GetRef(0).OwnerObj;
+                                        owner2 = (obj2 as hkIRefBase).GetRef(0).OwnerObj;
                                     }
 
-                                    if (objj1 != objj2)
+                                    if (owner1 != owner2)
                                     {
                                         return false;
                                     }
@@ -2269,7 +2269,7 @@ namespace LanroRen
             }
 
 
-            bool showConstantRadioButton = true;
+            bool showVariableRadioButton = true;
 
             hkbRoleAttribute theAttribute = hkAttributeCache.GetCustomAttribute(piForAttribs, typeof(hkbRoleAttribute)) as hkbRoleAttribute;
 
@@ -2277,13 +2277,13 @@ namespace LanroRen
             {
                 if (theAttribute.m_role == hkbRoleAttribute.Role.ROLE_BONE_INDEX)
                 {
-                    showConstantRadioButton = false;
+                    showVariableRadioButton = false;
                 }
 
                 if ((theAttribute.m_flags & hkbRoleAttribute.FlagBits.FLAG_NOT_VARIABLE) != 0)
                 {
                     // Not a variable: cannot be a reference, we suppress the radio buttons.
-                    showConstantRadioButton = false;
+                    showVariableRadioButton = false;
                 }
             }
 
@@ -2291,7 +2291,7 @@ namespace LanroRen
                 hkICustomNode customNode = GetCustomNode();
                 if (customNode != null && customNode.CustomNodeCLI is hkbEventPayload)
                 {
-                    showConstantRadioButton = false;
+                    showVariableRadioButton = false;
                 }
             }
 
@@ -2329,7 +2329,7 @@ namespace LanroRen
 
             // With neither binding allowed no combo is created and the row can only hold a fixed
             // value.
-            bool showRadioButtons = showConstantRadioButton || showCharacterPropertyRadioButton;
+            bool showRadioButtons = showVariableRadioButton || showCharacterPropertyRadioButton;
 
 
             if (showRadioButtons)
@@ -2339,7 +2339,7 @@ namespace LanroRen
 
                 constVar.Items.Add("Fixed");
 
-                if (showConstantRadioButton)
+                if (showVariableRadioButton)
                 {
                     constVar.Items.Add("Variable");
                 }
@@ -2815,13 +2815,13 @@ namespace LanroRen
                     RebuildUnhookVars();
 
 
-                    bool foo = false;
+                    bool clearedNestedRefs = false;
 
                     object c = GetValue(row);
                     if (c as hkCustomParameterList != null)
                     {
                         List<DictionaryEntry> dels = hkCustomParameterListIterator.ClearRefsOnNestedRefMakers(c as hkCustomParameterList);
-                        foo = (dels.Count > 0);
+                        clearedNestedRefs = (dels.Count > 0);
                     }
 
 
@@ -2837,7 +2837,7 @@ namespace LanroRen
 
                     RebuildHookupVars();
 
-                    if (foo)
+                    if (clearedNestedRefs)
                     {
                         RebuildNode();
                     }
@@ -2861,10 +2861,10 @@ namespace LanroRen
         /// </summary>
         private void InitSimpleNumericAsVariableReference(int y, object val, Type theDataType, PropertyInfo piForAttribs)
         {
-            hkRefMaker<hkFloatVariable> refObj1 = val as hkRefMaker<hkFloatVariable>;
-            if (refObj1 != null)
+            hkRefMaker<hkFloatVariable> variableRef = val as hkRefMaker<hkFloatVariable>;
+            if (variableRef != null)
             {
-                hkObjectEllipsis veFV = new hkObjectEllipsis(refObj1, -1, "Assign Variable to Custom Node", typeof(hkFloatVariable),
+                hkObjectEllipsis veFV = new hkObjectEllipsis(variableRef, -1, "Assign Variable to Custom Node", typeof(hkFloatVariable),
                 null, GetParentFile(), hkClassEnum.hkbVariableDescription, false, true, "Select Variable");
                 veFV.ListFilterCallback += new hkObjectEllipsis.Callback2(this.variable_ellipsis_ListFilterCallback);
                 veFV.DataChangeCallback += new hkObjectEllipsis.Callback(this.variable_ellipsis_DataChangeCallback);
@@ -2905,10 +2905,10 @@ namespace LanroRen
         /// </summary>
         private void InitSimpleNumericAsCharacterPropertyReference(int y, object val, Type theDataType, PropertyInfo piForAttribs)
         {
-            hkRefMaker<hkCharacterProperty> refObj2 = val as hkRefMaker<hkCharacterProperty>;
-            if (refObj2 != null)
+            hkRefMaker<hkCharacterProperty> characterPropertyRef = val as hkRefMaker<hkCharacterProperty>;
+            if (characterPropertyRef != null)
             {
-                hkObjectEllipsis veCP = new hkObjectEllipsis(refObj2, -1, "Assign Character Property to Custom Node", typeof(hkCharacterProperty),
+                hkObjectEllipsis veCP = new hkObjectEllipsis(characterPropertyRef, -1, "Assign Character Property to Custom Node", typeof(hkCharacterProperty),
                 null, GetParentFile(), hkClassEnum.hkbCharacterPropertyDescription, false, true, "Select Character Property");
                 veCP.ListFilterCallback += new hkObjectEllipsis.Callback2(this.charprop_ellipsis_ListFilterCallback);
 
@@ -3198,9 +3198,9 @@ namespace LanroRen
             }
             if (isMultilineString(str))
             {
-                int firstSpacesIdx = 30;
+                int maxDisplayLength = 30;
                 int firstNewLineIdx = str.IndexOfAny(new Char[] { '\r', '\n' });
-                int toIdx = Math.Min(firstSpacesIdx, firstNewLineIdx);
+                int toIdx = Math.Min(maxDisplayLength, firstNewLineIdx);
                 str = str.Substring(0, toIdx);
                 str = str + " .....<multi-line>";
                 return str;
@@ -4001,7 +4001,7 @@ namespace LanroRen
         }
 
 
-        private void InitEventPayload2(int y, object val)
+        private void InitChildEventPayload(int y, object val)
         {
             hkEllipsisTextBox eeEpayRef = new hkEllipsisTextBox();
             eeEpayRef.ChildButton.MouseClick += new MouseEventHandler(this.eventPayload_ellipsis_MouseClick);
@@ -4282,27 +4282,27 @@ namespace LanroRen
                     hkUndoSystem.BeginGroup(undoString);
 
 
-                    hkBaseNode newSelectionObject1 = null;
+                    hkBaseNode newSelectionObject = null;
 
                     if (form.NewSelectionTargets.Count > 0 && form.NewSelectionTargets[0] != null)
                     {
-                        newSelectionObject1 = form.NewSelectionTargets[0].OwnerObj as hkBaseNode;
+                        newSelectionObject = form.NewSelectionTargets[0].OwnerObj as hkBaseNode;
                     }
 
 
 
-                    if (newSelectionObject1 as hkIRebuild != null)
+                    if (newSelectionObject as hkIRebuild != null)
                     {
-                        (newSelectionObject1 as hkIRebuild).RebuildNew();
+                        (newSelectionObject as hkIRebuild).RebuildNew();
                     }
 
                     hkRefMaker<hkBaseNode> newRef = new hkRefMaker<hkBaseNode>();
 
                     newRef.ClearRefs();
 
-                    if (newSelectionObject1 != null)
+                    if (newSelectionObject != null)
                     {
-                        newRef.AddRef(newSelectionObject1.ParentNodes);
+                        newRef.AddRef(newSelectionObject.ParentNodes);
                     }
 
                     SetValue(row, newRef, false, false);
@@ -4760,10 +4760,10 @@ namespace LanroRen
             {
                 if (idx >= 0 && idx < maker.RefCount)
                 {
-                    hkIRefBase elp = maker.GetRef(idx);
-                    if (elp != null)
+                    hkIRefBase target = maker.GetRef(idx);
+                    if (target != null)
                     {
-                        return (elp.OwnerObj);
+                        return (target.OwnerObj);
                     }
                 }
             }
@@ -4785,21 +4785,21 @@ namespace LanroRen
             {
                 object val = GetValue(e.RowIndex);
 
-                hkIRefBase del = val as hkIRefBase;
+                hkIRefBase valRef = val as hkIRefBase;
 
-                object t = TryToGetTargetOwner(del, 0);
+                object owner = TryToGetTargetOwner(valRef, 0);
 
-                if (t is hkBaseNode)
+                if (owner is hkBaseNode)
                 {
                     hkUndoSystem.BeginGroup("Select Child of Custom Node");
 
                     if ( IsMultipleSelection())
                     {
-                        hkDataStore.Selection.SelectFromScratch((hkBaseNode)t, null);
+                        hkDataStore.Selection.SelectFromScratch((hkBaseNode)owner, null);
                     }
                     else
                     {
-                        hkDataStore.Selection.SelectChild((hkBaseNode)t);
+                        hkDataStore.Selection.SelectChild((hkBaseNode)owner);
                     }
 
                     hkMessagePump.Send(null, "SelectionChange", "from custom node double-click", null, null);
@@ -5240,18 +5240,18 @@ namespace LanroRen
 
             if (eventTriggers.Count > 0)
             {
-                string message1 = "Imported " + eventTriggers.Count + " event";
+                string message = "Imported " + eventTriggers.Count + " event";
                 if (eventTriggers.Count > 1)
                 {
-                    message1 += "s";
+                    message += "s";
                 }
                 if (baseNodes.Count > 1)
                 {
-                    message1 += " into " + baseNodes.Count + " Sequence Modifiers";
+                    message += " into " + baseNodes.Count + " Sequence Modifiers";
                 }
-                message1 += ".";
+                message += ".";
 
-                MessageBox.Show(message1, "Import Results");
+                MessageBox.Show(message, "Import Results");
             }
         }
 
@@ -5473,18 +5473,18 @@ namespace LanroRen
 
                 if (variableCurves.Count > 0)
                 {
-                    string message2 = "Imported " + variableCurves.Count + " variable curve";
+                    string message = "Imported " + variableCurves.Count + " variable curve";
                     if (variableCurves.Count > 1)
                     {
-                        message2 += "s";
+                        message += "s";
                     }
                     if (baseNodes.Count > 1)
                     {
-                        message2 += " into " + baseNodes.Count + " Sequence Modifiers";
+                        message += " into " + baseNodes.Count + " Sequence Modifiers";
                     }
-                    message2 += ".";
+                    message += ".";
 
-                    MessageBox.Show(message2, "Import Results");
+                    MessageBox.Show(message, "Import Results");
                 }
             }
 
