@@ -531,7 +531,7 @@ namespace LanroRen
         {
             if (cellX == 0 && cellY >= 0 && cellY < theGrid.RowCount)
             {
-                string toolTipText = (string)theGrid[0, cellY].ToolTipText;
+                string toolTipText = theGrid[0, cellY].ToolTipText;
                 if (toolTipText != null && toolTipText != "")
                 {
                     ContextMenuStrip toolTipMenu = new ContextMenuStrip();
@@ -717,8 +717,7 @@ namespace LanroRen
         protected hkRefFile GetParentFile()
         {
             hkBaseNode baseNode = GetBaseNode();
-            hkRefFile f = baseNode.ParentFile.QuickDeref(0);
-            return f;
+            return baseNode.ParentFile.QuickDeref(0);
         }
 
         protected hkCustomParameterList GetMainParameterList()
@@ -769,7 +768,7 @@ namespace LanroRen
 
         protected static string Quote()
         {
-            return (new Char[] { '\"' })[0].ToString();  // returns a string made of one double-quote char
+            return "\"";
         }
 
         /// <summary>
@@ -1055,7 +1054,7 @@ namespace LanroRen
 
                 // The slot is added first so m_theStack[nodeIdx] exists for RecursivelyUpdate,
                 // which addresses the element by node index.
-                m_theStack.Add((StackElement)null);
+                m_theStack.Add(null);
                 StackElement prevSel = m_theStack[nodeIdx];
 
                 m_theStack[nodeIdx] = new StackElement("Top", "", "", customNode.CustomNodeCLI, customNode.CustomNodeParmList, customNode.CustomNodeCLI.GetType().GetProperties());
@@ -4094,7 +4093,7 @@ namespace LanroRen
 
             if (theRef != null && 0 < theRef.RefCount)
             {
-                hkIRefBase r = ((hkRefMakerList<hkBaseNode>)theRef).GetRef(0);
+                hkIRefBase r = theRef.GetRef(0);
 
                 if (r != null)
                 {
@@ -4258,9 +4257,9 @@ namespace LanroRen
 
                 form.IgnoreList = hkSelectObjectsForm.GetCircularDependencies(GetBaseNode(), form.TargetList);
 
-                if (((hkRefMaker<hkBaseNode>)theRef).QuickDeref(0) != null)
+                if (theRef.QuickDeref(0) != null)
                 {
-                    hkSelectObjectsForm.AppendList(form.OldSelectionTargets, (hkIRefBase)theRef);
+                    hkSelectObjectsForm.AppendList(form.OldSelectionTargets, theRef);
                 }
 
 
@@ -4626,8 +4625,6 @@ namespace LanroRen
         /// </summary>
         private static int getIntTag(Control c)
         {
-            int theRow = -1;
-
             try
             {
                 return int.Parse(c.Tag.ToString());
@@ -4635,7 +4632,7 @@ namespace LanroRen
             catch
             {
             }
-            return theRow;
+            return -1;
         }
 
 
