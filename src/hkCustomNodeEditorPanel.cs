@@ -12,7 +12,7 @@
  */
 #pragma warning disable CS0108 // hiding inherited member
 #pragma warning disable CS0219 // Unused variables.
-#pragma warning disable CS0414 // Uninitialized Field.
+#pragma warning disable CS0414 // Field assigned but never read.
 #pragma warning disable CS0169 // Unused Fields
 using System;
 using System.Collections;
