@@ -12,7 +12,7 @@ namespace LanroRen.Tests
     public class OpenAndShowTests : EditorTestBase
     {
         [Test]
-        public void J1_TitleFollowsSuperTypeAndEmptySelectionClearsGrid()
+        public void TitleFollowsSuperTypeAndEmptySelectionClearsGrid()
         {
             hkScratchPadBar bar = Field<hkScratchPadBar>(Host.Editor, "scratchPadBar");
             Assert.AreEqual("Custom Generator Editor", bar.TitleString);
@@ -25,7 +25,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J2_OneRowPerParameterWithItsEditorAndDifferencesTinted()
+        public void OneRowPerParameterWithItsEditorAndDifferencesTinted()
         {
             Assert.AreEqual(22, Grid.RowCount);
             Assert.AreEqual("Real", Grid[1, Row("m_blendWeight")].Value);
@@ -50,7 +50,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J2_MixedTypesShowOneMessageRow()
+        public void MixedTypesShowOneMessageRow()
         {
             Select(0, 2);
             Assert.AreEqual(1, Grid.RowCount);
@@ -62,7 +62,7 @@ namespace LanroRen.Tests
     public class TypeAndNavigationTests : EditorTestBase
     {
         [Test]
-        public void J3_YesChangesTypeOfEveryNodeInOneUndoGroup()
+        public void YesChangesTypeOfEveryNodeInOneUndoGroup()
         {
             ComboBox combo = Field<ComboBox>(Panel, "theComboBox");
             Answer(Press(DialogResult.Yes));
@@ -78,7 +78,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J3_NoLeavesTypeAsItWas()
+        public void NoLeavesTypeAsItWas()
         {
             ComboBox combo = Field<ComboBox>(Panel, "theComboBox");
             Answer(Press(DialogResult.No));
@@ -91,7 +91,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J4_WalkInAndOutAndKeepPositionPerNode()
+        public void WalkInAndOutAndKeepPositionPerNode()
         {
             Host.Editor.findDGVAndPickAProp("m_label");
             Assert.AreEqual(Row("m_label"), Grid.CurrentCell.RowIndex);

@@ -20,7 +20,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J9_BindToVariableThenCharacterPropertyThenBackToFixed()
+        public void BindToVariableThenCharacterPropertyThenBackToFixed()
         {
             Answer(delegate (Form f)
             {
@@ -42,7 +42,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J10_EllipsisPickersListTheFilesItemsAndWriteThePick()
+        public void EllipsisPickersListTheFilesItemsAndWriteThePick()
         {
             Answer(delegate (Form f)
             {
@@ -70,7 +70,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J10_CancelledPickerChangesNothing()
+        public void CancelledPickerChangesNothing()
         {
             Answer(Press(DialogResult.Cancel));
             ((hkObjectEllipsis)Editor("m_variableIndex")).ChildButton.PerformClick();
@@ -79,7 +79,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J11_BonePickersAndBoneWeightResize()
+        public void BonePickersAndBoneWeightResize()
         {
             Answer(delegate (Form f)
             {
@@ -108,7 +108,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J12_ListAddMoveAndRemoveOnEveryNode()
+        public void ListAddMoveAndRemoveOnEveryNode()
         {
             hkCustomNodeUtils.SetLeafValue(Node(0), "m_stages:0/m_duration", 5.0f);
             hkCustomNodeUtils.SetLeafValue(Node(1), "m_stages:0/m_duration", 5.0f);
@@ -136,7 +136,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J13_PickDropAndFollowChildren()
+        public void PickDropAndFollowChildren()
         {
             Answer(delegate (Form f)
             {
@@ -165,7 +165,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J13_DropOfTheWrongKindIsRefused()
+        public void DropOfTheWrongKindIsRefused()
         {
             hkEllipsisTextBox slot = (hkEllipsisTextBox)Editor("m_child");
             DragEventArgs drag = Drag(Host.Nodes[5]);
@@ -176,7 +176,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J14_SequenceModifierLoadsCachedEventsAndVariables()
+        public void SequenceModifierLoadsCachedEventsAndVariables()
         {
             Assert.IsFalse(PanelButton("loadEventsButton").Visible);
             Select(4);
@@ -207,7 +207,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J15_RightClickShowsTheDescription()
+        public void RightClickShowsTheDescription()
         {
             Rectangle cell = Grid.GetCellDisplayRectangle(0, Row("m_blendWeight"), false);
             Raise(Grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0));

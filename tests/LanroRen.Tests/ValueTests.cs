@@ -11,7 +11,7 @@ namespace LanroRen.Tests
     public class ValueTests : EditorTestBase
     {
         [Test]
-        public void J5_SpinWritesEveryNodeAndItsRuntimeObjectAsOneUndoEntry()
+        public void SpinWritesEveryNodeAndItsRuntimeObjectAsOneUndoEntry()
         {
             hkSpinnerControl spin = (hkSpinnerControl)Editor("m_blendWeight");
             spin.Value = 0.3m;
@@ -24,7 +24,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J5_SpinnerStaysWithinRangeAttributes()
+        public void SpinnerStaysWithinRangeAttributes()
         {
             hkSpinnerControl spin = (hkSpinnerControl)Editor("m_blendWeight");
             Assert.AreEqual(0m, spin.Minimum);
@@ -39,7 +39,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J6_StringEditsInlineAndInTheTextEditor()
+        public void StringEditsInlineAndInTheTextEditor()
         {
             hkEditableEllipsisTextBox box = (hkEditableEllipsisTextBox)Editor("m_label");
             box.ChildTextBox.Text = "hello";
@@ -62,7 +62,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J7_BoolEnumAndFlagsChangeEveryNode()
+        public void BoolEnumAndFlagsChangeEveryNode()
         {
             ((CheckBox)Editor("m_enabled")).Checked = true;
             Assert.IsTrue(Cli(0).m_enabled && Cli(1).m_enabled);
@@ -85,7 +85,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J8_QuaternionEditorWritesComponentsOnEveryNode()
+        public void QuaternionEditorWritesComponentsOnEveryNode()
         {
             Answer(delegate (Form f)
             {
@@ -105,7 +105,7 @@ namespace LanroRen.Tests
         }
 
         [Test]
-        public void J8_CancelledVector4EditorWritesNothing()
+        public void CancelledVector4EditorWritesNothing()
         {
             Answer(delegate (Form f)
             {
